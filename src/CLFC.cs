@@ -30,7 +30,7 @@ namespace CharLCDFontCreator
         /// Equals DotH * 3 (33 / 7 * 3), placing the first row three dots above the centre, as
         /// ToStartDotX places the first column two dots left.
         /// </summary>
-        const double ToStartDotY = 14.142857142857142; //センタピクセルからグリフ上端ピクセルの長さ
+        const double ToStartDotY = DotH * 3; //センタピクセルからグリフ上端ピクセルの長さ
 
 
         Bitmap bmp;
