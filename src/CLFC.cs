@@ -47,9 +47,9 @@ namespace CharLCDFontCreator
                 Program.AppClose();
             }
 
-            // 192 entries is NumOfCharX * NumOfCharY; the table is walked column by column, so
+            // The table is walked column by column, so
             // entry n covers code 0x20 + n.
-            int[][] tableValue = new int[192][];
+            int[][] tableValue = new int[NumOfCharX * NumOfCharY][];
             int index = 0;
 
             for (int countX = 0; countX < NumOfCharX; ++countX)
