@@ -104,23 +104,23 @@ namespace CharLCDFontCreator
             Console.WriteLine("{");
             for (int count = 0; count < fontValues.Length; ++count)
             {
-                sb = sb.Clear();
-                sb = sb.Append("\t{ ");
+                sb.Clear();
+                sb.Append("\t{ ");
                 int fontFlag = 0;
                 for (int cl = 0; cl < fontValues[count].Length; ++cl)
                 {
                     if (0 < cl)
                     {
-                        sb = sb.Append(", ");
+                        sb.Append(", ");
                     }
-                    sb = sb.AppendFormat("0x{0:X2}", fontValues[count][cl]);
+                    sb.AppendFormat("0x{0:X2}", fontValues[count][cl]);
                     fontFlag |= fontValues[count][cl];
                 }
-                sb = sb.Append(" }");
+                sb.Append(" }");
 
                 if (count != fontValues.Length - 1)
                 {
-                    sb = sb.Append(",");
+                    sb.Append(",");
                 }
 
                 // Count 0 to 191 gives codes 0x20 to 0xDF, which fit in one byte.
@@ -138,7 +138,7 @@ namespace CharLCDFontCreator
                     ch = "";
                 }
 
-                sb = sb.AppendFormat("\t// 0x{0:X2} {1}", shiftJisCode, ch);
+                sb.AppendFormat("\t// 0x{0:X2} {1}", shiftJisCode, ch);
 
                 string outStr = sb.ToString();
                 Console.WriteLine(outStr);
