@@ -140,8 +140,7 @@ namespace CharLCDFontCreator
 
                 sb.AppendFormat("\t// 0x{0:X2} {1}", shiftJisCode, ch);
 
-                string outStr = sb.ToString();
-                Console.WriteLine(outStr);
+                Console.WriteLine(sb.ToString());
             }
             Console.WriteLine("};\t//HD44780 Character Patterns (ROM Code:A00) Shift-JIS");
         }
